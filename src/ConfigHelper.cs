@@ -23,12 +23,12 @@ namespace SyvoRia
         /// BaseDirectory normally ends in a backslash, so cutting at the last one only drops that
         /// trailing separator.
         /// </summary>
-        private static string path = AppDomain.CurrentDomain.BaseDirectory.Substring(0, AppDomain.CurrentDomain.BaseDirectory.LastIndexOf("\\"));
+        private static string path = AppDomain.CurrentDomain.BaseDirectory.Substring(0, AppDomain.CurrentDomain.BaseDirectory.LastIndexOf(Path.DirectorySeparatorChar));
         /// <summary>
         /// Goes one folder above the program folder, e.g. "C:\App\bin\" gives "C:\App\Config.ini".
         /// Every method in this class reads or writes this file unless given a path.
         /// </summary>
-        public static string exeFileName = path.Substring(0, path.LastIndexOf("\\")) + "\\Config.ini";//要读取的Ini文件全名
+        public static string exeFileName = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + "Config.ini";//要读取的Ini文件全名
 
 
         #region 读取自身exe文件ini

@@ -54,14 +54,14 @@ namespace SyvoRia
                 foreach (string name in Directory.GetFiles(str))
                 {
                     // Only .flv files count toward the numbering.
-                    if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf(".flv") != -1)
+                    if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                     {
                         // Camera recordings from Video end in ".cz.flv" and are left out, so they
                         // never move the screen numbering.
-                        if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf("cz.flv") == -1)
+                        if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf("cz.flv") == -1)
                         {
                             
-                            string cuga = name.Substring(name.LastIndexOf("\\") + 1);
+                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
                             string ji = cuga.Substring(0,cuga.IndexOf("."));
                             for (int xcz = 0; xcz < ji.Length; xcz++)
@@ -178,12 +178,12 @@ namespace SyvoRia
                 //检查视频的最大命名 
                 foreach (string name in Directory.GetFiles(url))
                 {
-                    if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf(".flv") != -1)
+                    if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                     {
-                        if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf("cz.flv") == -1)
+                        if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf("cz.flv") == -1)
                         {
                             
-                            string cuga = name.Substring(name.LastIndexOf("\\") + 1);
+                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
                             string ji = cuga.Substring(0,cuga.IndexOf("."));
                             for (int xcz = 0; xcz < ji.Length; xcz++)
@@ -272,9 +272,9 @@ namespace SyvoRia
                     {
                         // Live does not skip ".cz.flv" files. Any camera recordings in this folder
                         // are counted too.
-                        if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf(".flv") != -1)
+                        if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                         {
-                            string cuga = name.Substring(name.LastIndexOf("\\") + 1);
+                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
                             string ji = cuga.Substring(0,cuga.IndexOf("."));
                             for (int xcz = 0; xcz < ji.Length; xcz++)
@@ -372,9 +372,9 @@ namespace SyvoRia
                     //检查视频的最大命名 
                     foreach (string name in Directory.GetFiles(str))
                     {
-                        if (name.Substring(name.LastIndexOf("\\") + 1).IndexOf(".flv") != -1)
+                        if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                         {
-                            string cuga = name.Substring(name.LastIndexOf("\\") + 1);
+                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
                             string ji = cuga.Substring(0,cuga.IndexOf("."));
                             for (int xcz = 0; xcz < ji.Length; xcz++)

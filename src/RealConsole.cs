@@ -53,9 +53,6 @@ namespace SyvoRia
             p.StartInfo.RedirectStandardError = true; //重定向错误
             if (!string.IsNullOrEmpty(workDir))
                 p.StartInfo.WorkingDirectory = workDir;
-            p.Start();
-            p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
 
             // 开启事件处理
             p.EnableRaisingEvents = true;
@@ -98,6 +95,9 @@ namespace SyvoRia
                 {
                 }
             });
+            p.Start();
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
 
             return p.Id;
         }

@@ -65,6 +65,7 @@ namespace SyvoRia
         /// <returns>被录音的文件名</returns>
         public string start(string filename)
         {
+            CreateRIFFWave(filename);
             CreateCaptureBuffer();
             AppBuffer.Start(true);
             return filename;
@@ -84,6 +85,12 @@ namespace SyvoRia
 
             RecordCapturedData();
 
+            Writer.Seek(4, SeekOrigin.Begin);
+            Writer.Write((int)(WaveFile.Length - 8));	// RIFF length
+            Writer.Seek(40, SeekOrigin.Begin);
+            Writer.Write((int)(WaveFile.Length - 44));	// Data length
+            Writer.Close();
+            Writer = null;
             WaveFile = null;
             IsCaptureWav = false;
             return true;
@@ -296,6 +303,7 @@ namespace SyvoRia
 
             byte[] CaptureData = (byte[])AppBuffer.Read(NextCaptureOffset, typeof(byte), LockFlag.None, lockSize);
             calcVoice(CaptureData);
+            if (writeToFile) Writer.Write(CaptureData, 0, CaptureData.Length);
 
             SampleCount += CaptureData.Length;
             NextCaptureOffset += CaptureData.Length;
