@@ -76,6 +76,7 @@ namespace Microsoft.DirectX.DirectSound
         private byte[] source = new byte[0];
         private long position;                         // bytes captured since Start
         internal BufferPositionNotify[] notifications = new BufferPositionNotify[0];
+        internal EventWaitHandle[] signals = new EventWaitHandle[0];
         private Thread clock;
         private volatile bool running;
 
@@ -141,15 +142,12 @@ namespace Microsoft.DirectX.DirectSound
                     for (long p = from; p < now; p++) buffer[p % buffer.Length] = p < source.Length ? source[p] : (byte)0;
                     position = Math.Max(now, from);
                 }
-                foreach (BufferPositionNotify n in notifications)
+                BufferPositionNotify[] positions = notifications;
+                EventWaitHandle[] handles = signals;
+                for (int i = 0; i < positions.Length; i++)
                 {
-                    long passed = from + ((n.Offset - from % buffer.Length) + buffer.Length) % buffer.Length;
-                    if (passed < now)
-                    {
-                        EventWaitHandle signal = new EventWaitHandle(false, EventResetMode.AutoReset);
-                        signal.SafeWaitHandle = new SafeWaitHandle(n.EventNotifyHandle, false);
-                        signal.Set();
-                    }
+                    long passed = from + ((positions[i].Offset - from % buffer.Length) + buffer.Length) % buffer.Length;
+                    if (passed < now) handles[i].Set();
                 }
             }
         }
@@ -182,7 +180,15 @@ namespace Microsoft.DirectX.DirectSound
         public void SetNotificationPositions(BufferPositionNotify[] positions, int count)
         {
             BufferPositionNotify[] copy = new BufferPositionNotify[count];
+            EventWaitHandle[] signals = new EventWaitHandle[count];
             Array.Copy(positions, copy, count);
+            for (int i = 0; i < count; i++)
+            {
+                // Signals the caller's event through its handle.
+                signals[i] = new EventWaitHandle(false, EventResetMode.AutoReset);
+                signals[i].SafeWaitHandle = new SafeWaitHandle(copy[i].EventNotifyHandle, false);
+            }
+            buffer.signals = signals;
             buffer.notifications = copy;
         }
 
