@@ -72,11 +72,10 @@ namespace SyvoRia
                                 {
                                     break;
                                 }
-                                // A base name that is not a whole number throws here, and the
-                                // empty catch then leaves the result null.
-                                if (Convert.ToInt32(ji) > num1)
+                                // A base name that is not a whole number is skipped.
+                                if (int.TryParse(ji, out int n) && n > num1)
                                 {
-                                    num1 = Convert.ToInt32(ji);
+                                    num1 = n;
                                 }
                             }
                         }
@@ -192,9 +191,9 @@ namespace SyvoRia
                                 {
                                     break;
                                 }
-                                if (Convert.ToInt32(ji) > num1)
+                                if (int.TryParse(ji, out int n) && n > num1)
                                 {
-                                    num1 = Convert.ToInt32(ji);
+                                    num1 = n;
                                 }
                             }
                         }
@@ -255,8 +254,11 @@ namespace SyvoRia
         {
 
             #region 拼接直播语句
-            // Runs outside the try, so a missing folder throws to the caller. Live never creates
-            // the folder.
+            // The output folder is created if needed, as in DSTOP.
+            if (!Directory.Exists(str))
+            {
+                Directory.CreateDirectory(str);
+            }
             int num = Directory.GetFiles(str).Length;
             string param = null;
             Console.WriteLine(str);
@@ -283,11 +285,10 @@ namespace SyvoRia
                                 {
                                     break;
                                 }
-                                // A base name that is not a whole number throws here, and the
-                                // empty catch leaves the result null.
-                                if (Convert.ToInt32(ji) > num)
+                                // A base name that is not a whole number is skipped.
+                                if (int.TryParse(ji, out int n) && n > num)
                                 {
-                                    num = Convert.ToInt32(ji);
+                                    num = n;
                                 }
                             }
                         }
@@ -359,11 +360,15 @@ namespace SyvoRia
         /// <returns></returns>
         public static string Fulllive(int left, int top, string ul, bool yinpinshebei, int width, int height, String str, bool lz)
         {
-            // Stays null on any exception, including a missing folder, because everything is
-            // inside the try.
+            // Stays null on any exception, because everything is inside the try.
             string param = null;
             try
             {
+                // The output folder is created if needed, as in DSTOP.
+                if (!Directory.Exists(str))
+                {
+                    Directory.CreateDirectory(str);
+                }
                 // The numbering works the same as in Live: it starts from the file count and does
                 // not skip ".cz.flv" files.
                 int num = Directory.GetFiles(str).Length;
@@ -383,9 +388,9 @@ namespace SyvoRia
                                 {
                                     break;
                                 }
-                                if (Convert.ToInt32(ji) > num)
+                                if (int.TryParse(ji, out int n) && n > num)
                                 {
-                                    num = Convert.ToInt32(ji);
+                                    num = n;
                                 }
                             }
                         }

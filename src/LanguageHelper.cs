@@ -28,7 +28,7 @@ namespace SyvoRia
                     DataRow[] dr = dslg.Tables[0].Select("name='" + (keyname ?? "").Replace("'", "''") + "'");
                     if (dr != null && dr.Length > 0)
                     {
-                        data = dr[0][lgname] + "";
+                        data = dr[0][lgname == "" ? "zh-cn" : lgname] + "";
                     }
                     else
                     {
@@ -79,7 +79,7 @@ namespace SyvoRia
         public static DataSet CXmlToDataSet()
         {
             string path =  "D:\\Language.xml";
-            FileStream fs = new FileStream(path, FileMode.Open);
+            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             StreamReader FileToRead = new StreamReader(fs);
             FileToRead.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
             string FileContent = FileToRead.ReadToEnd();

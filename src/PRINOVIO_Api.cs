@@ -75,7 +75,7 @@ namespace SyvoRia
         public string GetUserID(string tpath,string user_Account)
         {
             string Aurl = "training.vendor.example";
-            string backinfo = TestWeb("http://" + Aurl + "/Training/api.ashx?action=GetUserID&user_Account=" + user_Account);
+            string backinfo = TestWeb("http://" + Aurl + "/Training/api.ashx?action=GetUserID&user_Account=" + HttpUtility.UrlEncode(user_Account));
             return backinfo;
 
         }
@@ -100,10 +100,10 @@ namespace SyvoRia
         private string TestWeb(string url)
         {
             string htmlStr = "";
-            WebRequest request = WebRequest.Create(url);
-            request.Timeout = 3000;
             try
             {
+                WebRequest request = WebRequest.Create(url);
+                request.Timeout = 3000;
                 WebResponse response = request.GetResponse();
                 HttpWebResponse myhttpWebResponse = (HttpWebResponse)request.GetResponse();
                 Stream streamReceive = response.GetResponseStream();
@@ -113,9 +113,9 @@ namespace SyvoRia
                 streamReceive.Close();
                 streamReader.Close();
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is UriFormatException)
             {
-                htmlStr = ex.Message;
+                htmlStr = "";
             }
             return htmlStr;
         }

@@ -60,9 +60,9 @@ namespace SyvoRia
             {
                 try
                 {
-                    p.Kill();
-                    p.Close();
-                    p.Dispose();
+                    ((Process)sender).Kill();
+                    ((Process)sender).Close();
+                    ((Process)sender).Dispose();
                 }
                 catch
                 {

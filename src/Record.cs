@@ -56,7 +56,7 @@ namespace SyvoRia
             initWaveFormatList();
             setWaveFormat(format);
             setDevice(device);
-            this.testTime = 10;
+            this.testTime = testTime;
         }
 
         /// <summary>
@@ -81,6 +81,7 @@ namespace SyvoRia
                 return false;
 
             if (NotifyThread.IsAlive) NotifyThread.Abort();
+            NotifyThread = null;
             AppBuffer.Stop();			// Stop buffer
 
             RecordCapturedData();

@@ -54,10 +54,11 @@ namespace SyvoRia.Tests
             Assert.EndsWith("\"" + dir + "1.flv\"", FfmpegEXE.DSTOP(10, 20, dir, false));
             Assert.True(Directory.Exists(dir));
 
-            foreach (string name in new[] { "1.flv", "4.flv", "7.cz.flv", "9.txt" }) File.WriteAllText(dir + name, "");
+            foreach (string name in new[] { "1.flv", "4.flv", "7.cz.flv", "9.txt", "demo.flv" }) File.WriteAllText(dir + name, "");
             string silent = FfmpegEXE.DSTOP(10, 20, dir, false);
             Assert.Equal(" -y -f gdigrab -offset_x 20 -offset_y 10 -video_size 800x600 -i desktop -f dshow  -qscale 4 -f flv \"" + dir + "5.flv\"", silent);
             Assert.Contains(" -i desktop -f dshow -i audio=Microphone -qscale 4 ", FfmpegEXE.DSTOP(10, 20, dir, true));
+            Assert.EndsWith(" -f flv \"" + dir + "5.flv\"", FfmpegEXE.Full(dir, false));
 
             string camera = FfmpegEXE.Video(dir + "5", 1, 2);
             Assert.Contains("-offset_x 1 -offset_y 2 -video_size 320x240 ", camera);
@@ -71,7 +72,7 @@ namespace SyvoRia.Tests
         public void LiveCommandsStreamAndKeepLocalFile()
         {
             string dir = UseShippedConfig();
-            foreach (string name in new[] { "1.flv", "2.flv", "notes.txt" }) File.WriteAllText(dir + name, "");
+            foreach (string name in new[] { "1.flv", "2.flv", "demo.flv" }) File.WriteAllText(dir + name, "");
 
             string both = FfmpegEXE.Live(10, 20, dir, "room", false, true);
             Assert.Contains(" rtmp://127.0.0.1:1935/live/room_test?adbe-live-event=liveevent ", both);
@@ -82,6 +83,8 @@ namespace SyvoRia.Tests
             Assert.DoesNotContain("rtmp", local);
             Assert.Contains("-video_size 1920*1080 -i desktop -f dshow -i audio=Microphone", local);
             Assert.EndsWith("\"" + dir + "4.flv\"", local);
+            Assert.EndsWith("\"" + dir + "new1" + Path.DirectorySeparatorChar + "1.flv\"", FfmpegEXE.Live(10, 20, dir + "new1" + Path.DirectorySeparatorChar, "room", false, true));
+            Assert.EndsWith("\"" + dir + "new2" + Path.DirectorySeparatorChar + "1.flv\"", FfmpegEXE.Fulllive(0, 0, "-1", true, 1920, 1080, dir + "new2" + Path.DirectorySeparatorChar, true));
         }
     }
 }

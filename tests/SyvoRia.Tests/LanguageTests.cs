@@ -18,6 +18,11 @@ namespace SyvoRia.Tests
             Assert.Equal("账户或密码有错误", LanguageHelper.GetKey("login_wrong", "zh-cn"));
             Assert.Equal("Wrong account or password", LanguageHelper.GetKey("login_wrong", "en-ca"));
             Assert.Equal("", LanguageHelper.GetKey("no_such_text", "en-ca"));
+            Assert.Equal("账户或密码有错误", LanguageHelper.GetKey("login_wrong"));
+            using (new FileStream("D:\\Language.xml", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("Wrong account or password", LanguageHelper.GetKey("login_wrong", "en-ca"));
+            }
 
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Assert.Equal("1,234,567.50", LanguageHelper.GetMoneyStyle(1234567.5m, "en-ca"));

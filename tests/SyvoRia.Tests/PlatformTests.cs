@@ -29,11 +29,13 @@ namespace SyvoRia.Tests
 
             Assert.True(api.API_Open(tpath));
             Assert.False(api.API_Open("127.0.0.1:" + FreePort()));
+            Assert.False(api.API_Open(""));
             Assert.Equal("go", api.YzUser(tpath, "学生", "密码"));
             Assert.Equal("该用户已经登录", api.YzUser(tpath, "学生", "密码"));
             Assert.Equal("账户或密码有错误", api.YzUser(tpath, "teacher", "wrong"));
             Assert.Equal("账户被锁,联系管理员", api.YzUser(tpath, "locked", "secret"));
             Assert.Equal("1", api.CloseRoom("http://" + tpath, "room1", "1001", "1"));
+            Assert.Equal("", api.CloseRoom("http://127.0.0.1:" + FreePort(), "room1", "1001", "1"));
 
             // The two fixed host names reach the stand-in through a proxy set on this machine.
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);

@@ -60,6 +60,12 @@ namespace SyvoRia.Tests
                 Assert.InRange(written.Length - 44, 24000 * 3, source.Length);
                 Assert.Equal(source.Take(written.Length - 44), written.Skip(44));
                 Assert.Equal(1000u, record.getVoice());
+
+                // A second recording on the same instance.
+                record.start(Path.Combine(dir, "b.wav"));
+                Assert.True(record.isRunning());
+                Thread.Sleep(300);
+                Assert.True(record.stop());
             }
             finally
             {
