@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SyvoRia.Tests
 {
-    /// <summary>J1 to J3: settings and encoder commands, through ConfigHelper and the kernel32 stand-in.</summary>
+    /// <summary>Settings and encoder commands, through ConfigHelper and the kernel32 stand-in.</summary>
     public class CommandTests
     {
         private static string NewFolder()

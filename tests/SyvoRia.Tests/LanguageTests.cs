@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SyvoRia.Tests
 {
-    /// <summary>J8: texts from the shipped Language.xml, and money by region.</summary>
+    /// <summary>Texts from the shipped Language.xml, and money by region.</summary>
     public class LanguageTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SyvoRia.Tests
 {
-    /// <summary>J7: the web platform calls against the stand-in in stubs/CloudServer.</summary>
+    /// <summary>The web platform calls against the stand-in in stubs/CloudServer.</summary>
     public class PlatformTests
     {
         private static int FreePort()

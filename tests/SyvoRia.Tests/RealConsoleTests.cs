@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SyvoRia.Tests
 {
-    /// <summary>J4: run a program and follow it.</summary>
+    /// <summary>Run a program and follow it.</summary>
     public class RealConsoleTests
     {
         [Fact]

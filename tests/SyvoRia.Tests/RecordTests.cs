@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SyvoRia.Tests
 {
-    /// <summary>J5 and J6: sound capture on the DirectSound stand-in.</summary>
+    /// <summary>Sound capture on the DirectSound stand-in.</summary>
     public class RecordTests
     {
         [Fact]
