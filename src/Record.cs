@@ -24,7 +24,7 @@ namespace SyvoRia
         private int CaptureBufferSize = 0;							// Size of whole buffer
         private bool IsCaptureWav = false;							// Flag, true when recoreding
         public Notify AppNotify = null;								// Be used to dispose of old.
-        public BufferPositionNotify[] PositionNotify = new BufferPositionNotify[16];	// Each notify element
+        public BufferPositionNotify[] PositionNotify = new BufferPositionNotify[NumberRecordNotifications];	// Each notify element
         public AutoResetEvent NotificationEvent = null;						// Will be signaled by notify event
         private Thread NotifyThread = null;							// Capture thread
         private ArrayList WaveFormats = new ArrayList();
@@ -143,7 +143,6 @@ namespace SyvoRia
                 {
                     foreach (DeviceInformation Device in Devices)
                     {
-                        Device dev = new Device();
                         backList.Add(Device.Description);
                     }
                 }
@@ -378,22 +377,20 @@ namespace SyvoRia
         public uint calcVoice(Byte[] CaptureData)
         {
             double[] ch = new double[CaptureData.Length / 4];
-            double[] ch2 = new double[CaptureData.Length / 4];
             int i = 0;
             for (int j = 0; j + 3 < CaptureData.Length; j += 4)
             {
                 ch[i] = BitConverter.ToInt16(CaptureData, j);
-                ch2[i] = (BitConverter.ToInt16(CaptureData, j + 2));
                 i++;
             }
-            double kk = 0;
+            double sum = 0;
             foreach (double d in ch)
             {
-                if (d > 0) kk += d; else kk += -d;
+                if (d > 0) sum += d; else sum += -d;
             }
-            uint kkk = (uint)(kk / ch.Length);
-            curVoice = kkk;
-            return kkk;
+            uint voice = (uint)(sum / ch.Length);
+            curVoice = voice;
+            return voice;
 
         }
 

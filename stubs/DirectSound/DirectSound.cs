@@ -59,10 +59,6 @@ namespace Microsoft.DirectX.DirectSound
         }
     }
 
-    public class Device
-    {
-    }
-
     public class CaptureBufferDescription
     {
         public int BufferBytes;
