@@ -61,19 +61,19 @@ namespace SyvoRia
                         if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf("cz.flv") == -1)
                         {
                             
-                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                            string fileName = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
-                            string ji = cuga.Substring(0,cuga.IndexOf("."));
-                            for (int xcz = 0; xcz < ji.Length; xcz++)
+                            string baseName = fileName.Substring(0,fileName.IndexOf("."));
+                            for (int i = 0; i < baseName.Length; i++)
                             {
                                 // Stops at the first character above 127, so a name with a
                                 // non-ASCII character is not converted.
-                                if (ji[xcz] > 127)    //如果是非ASCII字符
+                                if (baseName[i] > 127)    //如果是非ASCII字符
                                 {
                                     break;
                                 }
                                 // A base name that is not a whole number is skipped.
-                                if (int.TryParse(ji, out int n) && n > num1)
+                                if (int.TryParse(baseName, out int n) && n > num1)
                                 {
                                     num1 = n;
                                 }
@@ -182,16 +182,16 @@ namespace SyvoRia
                         if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf("cz.flv") == -1)
                         {
                             
-                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                            string fileName = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
-                            string ji = cuga.Substring(0,cuga.IndexOf("."));
-                            for (int xcz = 0; xcz < ji.Length; xcz++)
+                            string baseName = fileName.Substring(0,fileName.IndexOf("."));
+                            for (int i = 0; i < baseName.Length; i++)
                             {
-                                if (ji[xcz] > 127)    //如果是非ASCII字符
+                                if (baseName[i] > 127)    //如果是非ASCII字符
                                 {
                                     break;
                                 }
-                                if (int.TryParse(ji, out int n) && n > num1)
+                                if (int.TryParse(baseName, out int n) && n > num1)
                                 {
                                     num1 = n;
                                 }
@@ -276,17 +276,17 @@ namespace SyvoRia
                         // are counted too.
                         if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                         {
-                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                            string fileName = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
-                            string ji = cuga.Substring(0,cuga.IndexOf("."));
-                            for (int xcz = 0; xcz < ji.Length; xcz++)
+                            string baseName = fileName.Substring(0,fileName.IndexOf("."));
+                            for (int i = 0; i < baseName.Length; i++)
                             {
-                                if (ji[xcz] > 127)    //如果是非ASCII字符
+                                if (baseName[i] > 127)    //如果是非ASCII字符
                                 {
                                     break;
                                 }
                                 // A base name that is not a whole number is skipped.
-                                if (int.TryParse(ji, out int n) && n > num)
+                                if (int.TryParse(baseName, out int n) && n > num)
                                 {
                                     num = n;
                                 }
@@ -379,16 +379,16 @@ namespace SyvoRia
                     {
                         if (name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1).IndexOf(".flv") != -1)
                         {
-                            string cuga = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                            string fileName = name.Substring(name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             //取除名称
-                            string ji = cuga.Substring(0,cuga.IndexOf("."));
-                            for (int xcz = 0; xcz < ji.Length; xcz++)
+                            string baseName = fileName.Substring(0,fileName.IndexOf("."));
+                            for (int i = 0; i < baseName.Length; i++)
                             {
-                                if (ji[xcz] > 127)    //如果是非ASCII字符
+                                if (baseName[i] > 127)    //如果是非ASCII字符
                                 {
                                     break;
                                 }
-                                if (int.TryParse(ji, out int n) && n > num)
+                                if (int.TryParse(baseName, out int n) && n > num)
                                 {
                                     num = n;
                                 }
