@@ -20,8 +20,7 @@ namespace SyvoRia
         {
             try
             {
-                DataSet dslg = new DataSet();
-                dslg = CXmlToDataSet();
+                DataSet dslg = CXmlToDataSet();
                 string data = "";
                 if (dslg != null)
                 {
@@ -38,7 +37,7 @@ namespace SyvoRia
                 lvv = 0;
                 return data;
             }
-            catch (Exception ex)
+            catch
             {
                 return "";
             }

@@ -27,7 +27,7 @@ namespace SyvoRia
             string backinfo = TestWeb("http://" + tpath + "/home/getcount");
             try
             {
-                int k = Convert.ToInt32(backinfo);
+                Convert.ToInt32(backinfo);
                 return true;
             }
             catch
@@ -105,7 +105,6 @@ namespace SyvoRia
                 WebRequest request = WebRequest.Create(url);
                 request.Timeout = 3000;
                 WebResponse response = request.GetResponse();
-                HttpWebResponse myhttpWebResponse = (HttpWebResponse)request.GetResponse();
                 Stream streamReceive = response.GetResponseStream();
                 StreamReader streamReader = new StreamReader(streamReceive, Encoding.UTF8);
                 htmlStr = streamReader.ReadToEnd();
